@@ -4,6 +4,7 @@ using Radzen.Blazor;
 
 namespace Common.Client.Auth;
 
+[Route("/cmn/auth/magic_link_sign_in/{Email}/{Code}/{RememberMe:bool}")]
 public class MagicLinkSignIn : ComponentBase
 {
 	bool _doing;

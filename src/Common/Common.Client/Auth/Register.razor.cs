@@ -9,6 +9,7 @@ using Radzen.Blazor;
 
 namespace Common.Client.Auth;
 
+[Route("/cmn/auth/register")]
 public class Register : ComponentBase
 {
 	class Model

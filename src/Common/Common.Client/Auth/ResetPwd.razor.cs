@@ -11,6 +11,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Radzen.Blazor;
 
+[Route("/cmn/auth/reset_pwd/{Email}/{Code}")]
 public class ResetPwd:ComponentBase
 {
     

@@ -10,6 +10,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Radzen;
 using Radzen.Blazor;
 
+[Route("/cmn/auth/send_magic_link_email")]
 public class SendMagicLinkEmail: ComponentBase
 {
     [CascadingParameter]
