@@ -65,7 +65,7 @@ public class JobTests : Site
         send.WaitForAssertion(() => Assert.Contains("A reset password link has been sent", send.Markup));
 
         OpenEmailedLink();
-        var page = Render<App.Routes>();
+        var page = Render<Client.App>();
         Submit(page, ("Password", "new password"), ("ConfirmPassword", "new password"));
 
         page.WaitForAssertion(() => Assert.Contains("Your password has been reset.", page.Markup));
@@ -81,7 +81,7 @@ public class JobTests : Site
         send.WaitForAssertion(() => Assert.Contains("A sign in link has been sent", send.Markup));
 
         OpenEmailedLink();
-        Render<App.Routes>().WaitForAssertion(() => Assert.Equal(Email, Auth.Session.Email));
+        Render<Client.App>().WaitForAssertion(() => Assert.Equal(Email, Auth.Session.Email));
         Assert.Equal(Email, (await ServerSession()).Email);
     }
 
