@@ -22,8 +22,8 @@ auth.MapGet("session", (HttpContext ctx) => SessionOf(ctx.User));
 auth.MapPost("register", (Register arg, Accounts accounts) =>
     accounts.Register(arg.Email, arg.Pwd) ? Results.Ok() : Results.Conflict());
 
-auth.MapPost("sign_in", (SignIn arg, Accounts accounts, HttpContext ctx) =>
-    accounts.PwdMatches(arg.Email, arg.Pwd) ? SignInAs(ctx, arg.Email, arg.RememberMe) : Task.FromResult(Results.Unauthorized()));
+auth.MapPost("sign_in", async (SignIn arg, Accounts accounts, HttpContext ctx) =>
+    accounts.PwdMatches(arg.Email, arg.Pwd) ? await SignInAs(ctx, arg.Email, arg.RememberMe) : Results.Unauthorized());
 
 auth.MapPost("sign_out", async (HttpContext ctx) =>
 {
@@ -35,8 +35,8 @@ auth.MapPost("send_magic_link_email", (SendMagicLinkEmail arg, Accounts accounts
     SendLink(mail, arg.Email, "Magic link sign in", accounts.NewCode(arg.Email, "magic_link"), code =>
         $"{SiteOf(ctx)}/cmn/auth/magic_link_sign_in/{Uri.EscapeDataString(arg.Email)}/{code}/{(arg.RememberMe ? "true" : "false")}"));
 
-auth.MapPost("magic_link_sign_in", (MagicLinkSignIn arg, Accounts accounts, HttpContext ctx) =>
-    accounts.SpendCode(arg.Email, "magic_link", arg.Code) ? SignInAs(ctx, arg.Email, arg.RememberMe) : Task.FromResult(Results.Unauthorized()));
+auth.MapPost("magic_link_sign_in", async (MagicLinkSignIn arg, Accounts accounts, HttpContext ctx) =>
+    accounts.SpendCode(arg.Email, "magic_link", arg.Code) ? await SignInAs(ctx, arg.Email, arg.RememberMe) : Results.Unauthorized());
 
 auth.MapPost("send_reset_pwd_email", (SendResetPwdEmail arg, Accounts accounts, IMailSender mail, HttpContext ctx) =>
     SendLink(mail, arg.Email, "Reset password", accounts.NewCode(arg.Email, "reset_pwd"), code =>

@@ -17,7 +17,14 @@ public class JobTests : Site
         page.Find("form").Submit();
     }
 
-    void OpenEmailedLink() => Services.GetRequiredService<NavigationManager>().NavigateTo(Server.LinkTo(Email));
+    // asks the page for the email, then opens its link
+    void OpenLinkEmailedBy<TPage>(string sent) where TPage : IComponent
+    {
+        var page = Render<TPage>();
+        Submit(page, ("Email", Email));
+        page.WaitForAssertion(() => Assert.Contains(sent, page.Markup));
+        Services.GetRequiredService<NavigationManager>().NavigateTo(Server.LinkTo(Email));
+    }
 
     Task<Session> ServerSession() => Services.GetRequiredService<IApi>().Auth.GetSession();
 
@@ -60,11 +67,7 @@ public class JobTests : Site
     public async Task Reset_password_from_the_emailed_link()
     {
         await Auth.Register(Email, Pwd);
-        var send = Render<SendResetPwdEmail>();
-        Submit(send, ("Email", Email));
-        send.WaitForAssertion(() => Assert.Contains("A reset password link has been sent", send.Markup));
-
-        OpenEmailedLink();
+        OpenLinkEmailedBy<SendResetPwdEmail>("A reset password link has been sent");
         var page = Render<Client.App>();
         Submit(page, ("Password", "new password"), ("ConfirmPassword", "new password"));
 
@@ -76,11 +79,7 @@ public class JobTests : Site
     public async Task Magic_link_signs_in_from_the_emailed_link()
     {
         await Auth.Register(Email, Pwd);
-        var send = Render<SendMagicLinkEmail>();
-        Submit(send, ("Email", Email));
-        send.WaitForAssertion(() => Assert.Contains("A sign in link has been sent", send.Markup));
-
-        OpenEmailedLink();
+        OpenLinkEmailedBy<SendMagicLinkEmail>("A sign in link has been sent");
         Render<Client.App>().WaitForAssertion(() => Assert.Equal(Email, Auth.Session.Email));
         Assert.Equal(Email, (await ServerSession()).Email);
     }
