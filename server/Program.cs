@@ -63,7 +63,8 @@ app.Run();
 
 static Session SessionOf(ClaimsPrincipal user) => new(user.FindFirstValue(ClaimTypes.Email) ?? "");
 
-static string SiteOf(HttpContext ctx) => $"{ctx.Request.Scheme}://{ctx.Request.Host}{ctx.Request.PathBase}";
+// the site's address from the SiteUrl setting, not from the request's Host, which the sender chooses
+static string SiteOf(HttpContext ctx) => ctx.RequestServices.GetRequiredService<IConfiguration>()["SiteUrl"]!;
 
 // a persistent cookie with remember me, else one for the browser's session
 static async Task<IResult> SignInAs(HttpContext ctx, string email, bool rememberMe)

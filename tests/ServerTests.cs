@@ -44,6 +44,17 @@ public class ServerTests : Site
     }
 
     [Fact]
+    public async Task Emailed_links_point_at_the_site_whatever_host_was_asked()
+    {
+        await Auth.Register(Email, Pwd);
+        var http = Server.CreateClient(new() { BaseAddress = new Uri("http://other.example/") });
+
+        await http.PostAsJsonAsync("api/auth/send_reset_pwd_email", new SendResetPwdEmail(Email));
+
+        Assert.StartsWith("http://localhost/cmn/auth/reset_pwd/", Server.LinkTo(Email));
+    }
+
+    [Fact]
     public async Task Delete_is_refused_when_signed_out()
     {
         await Auth.Register(Email, Pwd);

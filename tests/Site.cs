@@ -23,7 +23,7 @@ public class TestServer : WebApplicationFactory<Accounts>, IMailSender
     public string LinkTo(string email) => Mails[email].Split(' ').Last();
 
     protected override void ConfigureWebHost(IWebHostBuilder builder) =>
-        builder.ConfigureServices(services => services.AddSingleton<IMailSender>(this));
+        builder.UseSetting("SiteUrl", "http://localhost").ConfigureServices(services => services.AddSingleton<IMailSender>(this));
 }
 
 // a browser on the site: the pages with the client services joined as the app joins them
