@@ -30,6 +30,8 @@ public class TestServer : WebApplicationFactory<Accounts>, IMailSender
 public abstract class Site : BunitContext
 {
     protected static readonly TestServer Server = new();
+    // started once here, as the test classes run side by side
+    static Site() => Server.StartServer();
     static int _accounts;
 
     protected readonly string Email = $"user{Interlocked.Increment(ref _accounts)}@example.com";
