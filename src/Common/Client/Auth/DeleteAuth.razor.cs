@@ -13,7 +13,7 @@ public partial class DeleteAuth : ComponentBase
 
     protected override void OnInitialized()
     {
-        if (!Session.IsAuthed) Nav.NavigateTo("/", false, false);
+        if (!Session.IsAuthed) Nav.NavigateTo("/");
     }
 
     private async Task Yes()
@@ -21,12 +21,12 @@ public partial class DeleteAuth : ComponentBase
         _doing = true;
         try
         {
-            await Auth.Delete(default(CancellationToken));
+            await Auth.Delete(CancellationToken.None);
             _success = true;
         }
         catch { }
         _doing = false;
     }
 
-    private void No() => Nav.NavigateTo("/", false, false);
+    private void No() => Nav.NavigateTo("/");
 }
